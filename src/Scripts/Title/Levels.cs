@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+public class Levels : Dictionary<int, LevelDescriptor>
+{
+	public Levels ()
+	{
+	}
+}
