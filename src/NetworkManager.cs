@@ -122,7 +122,7 @@ public class NetworkManager : MonoBehaviour {
         data.PutInt("shipType", (int)shipIndex);
 
         switch(shotType) {
-            case ShotTypeEnum.normal:
+            case ShotTypeEnum.Normal:
                 data.PutFloat("projectileScale", 1);
                 break;
             default:

@@ -877,8 +877,8 @@ public class Lobby : MonoBehaviour {
 	public void RightRoom () {
 		if (roomIdx + 1 < roomListComplete.Count) {
 			roomIdx++;
-			SetLeftPanel(roomIdx-1);
-			SetRightPanel(roomIdx);	
+			SetLeftPanel(roomIdx);
+			SetRightPanel(roomIdx+1);	
 		}
 	}
 	

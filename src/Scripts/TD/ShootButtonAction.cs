@@ -36,6 +36,7 @@ public class ShootButtonAction : MonoBehaviour
 			Debug.LogError(name + " : No guiTexture found on component !");
 		}
 		weaponEndSpawn = GameObject.FindGameObjectWithTag(W_END).transform;
+		UserInputCollider.OnUserInputEvent += OnShootEnabled;
 		
 		ComponentState(false);		
 	}

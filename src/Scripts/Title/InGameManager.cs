@@ -52,6 +52,7 @@ public class InGameManager: MonoBehaviour {
 		DontDestroyOnLoad(this);
 		
 		InGameManager.highscore = PlayerPrefs.GetInt("High Score");
+		StartCoroutine(LoadingBar());
 	}//end of fn
 	
 	

@@ -142,6 +142,7 @@ public class UserInputCollider : MonoBehaviour
 		playerTransform = this.gameObject.transform;		
 		orthoCam = Camera.mainCamera.gameObject.GetComponent<OrthoCameraController>();	
 		cam = Camera.mainCamera;		
+		defaultOrthoSize = orthoCam.desiredSize;
 		
   		cam.orthographicSize = Mathf.Max(orthoCam.desiredSize - ZoomAmount, 10);
 
@@ -433,6 +434,7 @@ public class UserInputCollider : MonoBehaviour
 		{
 			allowDrag = false;
 			canSwipeCamera = true;
+			if(OnUserInputEvent != null) OnUserInputEvent(shootDirection);
 		}
 	}
 

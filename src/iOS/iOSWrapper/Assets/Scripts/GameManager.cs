@@ -127,6 +127,7 @@ public class GameManager : MonoBehaviour
 			chargeBar.sliderValue = currentCharge;
       localPlayer = playBe.gameObject;
 			Instance = this;
+			if(StaticData.IsMyTurn) turnTimer = 60;
 			if(StaticData.IsMyTurn)
 				message.Message("It's your move!");
 			else message.Message("Wait for your turn!");

@@ -1,0 +1,5 @@
+public enum ImpactType
+{
+	ship,
+	ship1
+}

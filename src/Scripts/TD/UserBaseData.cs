@@ -1,0 +1,6 @@
+namespace com.galtetro.login
+{
+	public class UserBaseData
+	{
+	}
+}

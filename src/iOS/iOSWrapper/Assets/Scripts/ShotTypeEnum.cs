@@ -1,0 +1,5 @@
+public enum ShotTypeEnum
+{
+	Normal,
+	Alternate
+}
