@@ -37,6 +37,31 @@ public class Opponent
 		Pump();
 	}
 
+	// What that player's lobby sends to host a game (HostNow), with the wind that its game room sets as the owner.
+	public void Host(string roomName, string group, int qta)
+	{
+		RoomSettings settings = new RoomSettings(roomName);
+		settings.GroupId = "Bionauts";
+		settings.IsGame = true;
+		settings.MaxUsers = qta * 2;
+		settings.Variables.Add(new SFSRoomVariable("owner", Sfs.MySelf.Id));
+		settings.Variables.Add(new SFSRoomVariable("gametype", 0));
+		settings.Variables.Add(new SFSRoomVariable("group", group));
+		settings.Variables.Add(new SFSRoomVariable("qta", qta));
+		settings.Variables.Add(new SFSRoomVariable("windX", 1.0));
+		settings.Variables.Add(new SFSRoomVariable("windY", 0.0));
+		settings.Variables.Add(new SFSRoomVariable("windFactor", 0.5));
+		Sfs.Send(new CreateRoomRequest(settings, true, Sfs.LastJoinedRoom));
+		Pump();
+	}
+
+	// The game room's QuitRoom.
+	public void Leave()
+	{
+		Sfs.Send(new LeaveRoomRequest(Sfs.LastJoinedRoom));
+		Pump();
+	}
+
 	// What the game room does when entered, then the ready button.
 	public void Ready()
 	{

@@ -7,8 +7,8 @@
 //   Script.field           clicks that button (or checkbox) field of the scene script
 //   click Name             clicks the object of that name (a listed player, an owned item)
 //   wait seconds           lets the game run
-//   opponent Name | opponent join Room | opponent ready
-//                          a second player's game: logs in, joins a game room, gets ready
+//   opponent Name | opponent join Room | opponent host Room | opponent ready | opponent leave
+//                          a second player's game: logs in, joins or hosts (1v1 FFA) a game room, gets ready, leaves it
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -57,6 +57,10 @@ public static class Program
 			opponent.Join(words[2]);
 		else if (words[1] == "ready")
 			opponent.Ready();
+		else if (words[1] == "host")
+			opponent.Host(words[2], "FFA", 1);
+		else if (words[1] == "leave")
+			opponent.Leave();
 		else
 			opponent = new Opponent(words[1]);
 		return opponent;

@@ -408,6 +408,7 @@ public class RoomManager : MonoBehaviour
 	
 	void OnRoomVariablesUpdate(BaseEvent evt){
 		readyLock = false;
+		gameLevel = ((UserVariable)room.GetVariable("gametype")).GetIntValue();
 		SetupRoomList ();
 	}
 	
@@ -876,8 +877,10 @@ public class RoomManager : MonoBehaviour
 			foreach (User item in room.UserList){
 				if (item.Id!=user.Id && smartFox!=null){
 					if (smartFox.MySelf==item){
+						StaticData.IsMyTurn = true;
 						owner = true;
 					}else{
+						StaticData.IsMyTurn = false;
 						owner = false;
 					}
 					
