@@ -513,6 +513,7 @@ public class Shop : MonoBehaviour {
             return;
         }
 
+        this.SetPanel(this.activeItems.Length, panelIndex); // clear the last item's stats first
         item = StaticData.allItems[this.activeItems[shopItemIndex]];
         this.itemIdx[panelIndex] = shopItemIndex;
         this.panels[panelIndex].costLabel.text = item.cost.ToString();
