@@ -9,6 +9,7 @@
 //   wait seconds           lets the game run
 //   opponent Name | opponent join Room | opponent ready
 //                          a second player's game: logs in, joins a game room, gets ready
+//   drop Name              the server drops that player's connection (a lost connection)
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -36,6 +37,8 @@ public static class Program
 				Engine.Run(float.Parse(words[1]));
 			else if (words[0] == "opponent")
 				opponent = Drive(opponent, words);
+			else if (words[0] == "drop")
+				server.Drop(words[1]);
 			else if (words[0] == "click")
 				Click(GameObject.Find(line.Substring(6)));
 			else

@@ -79,7 +79,10 @@ public static class Scenes
 			Transform avatar = Child(slot, anchor).transform;
 			Child("Sprite (x)", avatar).AddComponent<UISprite>();
 			Avatar("GUIPlayer", Child("player", avatar).transform);
-			Child("PlayerName", avatar).AddComponent<UILabel>();
+			GameObject playerName = Child("PlayerName", avatar);
+			playerName.AddComponent<UILabel>();
+			playerName.AddComponent<StartPrivateChat>();
+			playerName.AddComponent<UIButtonMessage>().functionName = "StartChat";
 			Child("PlayerLevel", Child("Icon", avatar).transform).AddComponent<UISprite>();
 		}
 		RoomManager roomManager = Child("RoomManager", root).AddComponent<RoomManager>();

@@ -23,7 +23,7 @@ namespace SmartFoxServer
 
 		sealed class SUser
 		{
-			internal int Id; internal string Name; internal Link Link; internal Account Acc;
+			internal int Id; internal string Name; internal Link Link; internal Account Acc; internal long Seen;
 			internal readonly VarBag<UserVariable> Vars = new VarBag<UserVariable>();
 			internal readonly List<SRoom> Rooms = new List<SRoom>();
 		}
@@ -72,6 +72,12 @@ namespace SmartFoxServer
 			lock (gate) { SUser u = Find(userName); if (u != null) Close(u.Link, "idle"); }
 		}
 
+		// The zone's user max idle time, as the server's timer applies it: drops who sent no request for longer
+		public void DropIdle(long maxIdleMs)
+		{
+			lock (gate) foreach (SUser u in Online.ToList()) if (Clock() - u.Seen > maxIdleMs) Close(u.Link, "idle");
+		}
+
 		void IPort.Attach(Link l) { lock (gate) links[l] = null; }
 		void IPort.Detach(Link l) { lock (gate) if (links.ContainsKey(l)) Close(l, "manual"); }
 
@@ -83,6 +89,7 @@ namespace SmartFoxServer
 				if (!links.TryGetValue(l, out u)) return;
 				if (m.Type == "login") { Login(l, u, (string)m["name"], (string)m["zone"]); return; }
 				if (u == null) return;
+				u.Seen = Clock();
 				SRoom r = m["room"] is int ? rooms.Find(x => x.Id == (int)m["room"]) : null;
 				switch (m.Type)
 				{
@@ -146,7 +153,7 @@ namespace SmartFoxServer
 			if (err != null) { l.Push(new Msg(SFSEvent.LOGIN_ERROR, "errorMessage", err)); return; }
 			Account a;
 			if (!Accounts.TryGetValue(name, out a)) Accounts[name] = a = new Account();
-			SUser u = new SUser { Id = nextUser++, Name = name, Link = l, Acc = a };
+			SUser u = new SUser { Id = nextUser++, Name = name, Link = l, Acc = a, Seen = Clock() };
 			foreach (string k in AccountVars) u.Vars.Set(new SFSUserVariable(k, (int)typeof(Account).GetField(k).GetValue(a)));
 			links[l] = u;
 			To(u, new Msg(SFSEvent.LOGIN, "user", W(u), "zone", Zone, "data", new SFSObject(), "rooms", rooms.ConvertAll(Sum)));

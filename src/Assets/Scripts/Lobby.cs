@@ -171,6 +171,7 @@ public class Lobby : MonoBehaviour {
 		smartFox.AddEventListener(SFSEvent.USER_ENTER_ROOM, 		OnUserEnterRoom);
 		smartFox.AddEventListener(SFSEvent.USER_EXIT_ROOM, 			OnUserExitRoom);
 		
+		smartFox.AddEventListener(SFSBuddyEvent.BUDDY_LIST_INIT, OnBuddyListUpdate);
 		smartFox.AddEventListener(SFSBuddyEvent.BUDDY_ONLINE_STATE_UPDATE, OnBuddyListUpdate);
 		smartFox.AddEventListener(SFSBuddyEvent.BUDDY_VARIABLES_UPDATE, OnBuddyListUpdate);
 		smartFox.AddEventListener(SFSBuddyEvent.BUDDY_ADD, OnBuddyAdded);

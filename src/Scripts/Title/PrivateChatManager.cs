@@ -190,6 +190,7 @@ public class PrivateChatManager : MonoBehaviour
                     }
                     else
                     {
+                        lineLen = str.Length;
                         str = string.Empty;
                     }
                 }
