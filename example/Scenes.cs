@@ -25,6 +25,7 @@ public static class Scenes
 		{
 			Material material = new Material();
 			material.name = image;
+			material.mainTexture = new Texture2D(1, 1) { name = image };
 			Engine.RegisterResource(image, material);
 		}
 		Engine.RegisterResource("XpScore", FloatingScore("XpScore"));

@@ -762,7 +762,7 @@ public class GameManager : MonoBehaviour
 					}
 					
 					shotType = ShotTypeEnum.Normal;
-					alternateShotButton.Toogle();
+					alternateShotButton.SetNotPressed();
 			}
 			
 			StaticData.IsMyTurn = false;
