@@ -154,10 +154,13 @@ public static class Scenes
 
 		GameObject localPlayer = LevelAvatar("Player");
 		AvatarManager avatarManager = AvatarManagerFor(root);
+		Behaviors(localPlayer);
 		avatarManager.gameplayMode = true;
 		avatarManager.localCamera = cam;
 		avatarManager.localPlayer = localPlayer;
-		avatarManager.avatarPrefab = Prefab(LevelAvatar("Avatar"));
+		GameObject avatar = LevelAvatar("Avatar");
+		Behaviors(avatar);
+		avatarManager.avatarPrefab = Prefab(avatar);
 		avatarManager.spawnPoints = new GameObject[6];
 		for (int i = 0; i < 6; i++)
 		{
@@ -223,7 +226,7 @@ public static class Scenes
 		avatar.layer = LayerMask.NameToLayer("Player");
 		GameObject hull = Child("Hull", avatar.transform);
 		hull.transform.localScale = new Vector3(24, 24, 1);
-		MeshRenderer mesh = hull.AddComponent<MeshRenderer>();
+		hull.AddComponent<MeshRenderer>();
 		avatar.AddComponent<Rigidbody>();
 		avatar.AddComponent<BoxCollider>().size = new Vector3(24, 24, 4);
 		Child("aimGauge", avatar.transform);
@@ -239,13 +242,18 @@ public static class Scenes
 		input.weaponPivot = pivot;
 		input.weaponContainer = avatar.transform.Find("WeaponContainer");
 		input.angleLabel = Child("angle", avatar.transform).AddComponent<UILabel>();
+		return avatar;
+	}
+
+	// Added after the AvatarManager (its script execution order): Start reads the ship AvatarManager.Start sets.
+	static void Behaviors(GameObject avatar)
+	{
 		PlayerBehaviors behaviors = avatar.AddComponent<PlayerBehaviors>();
 		behaviors.levelMask = 1 << LayerMask.NameToLayer("Level");
 		behaviors.boundShape = PlayerBehaviors.BoundType.Circle;
-		behaviors.meshRender = mesh;
-		behaviors.inputManager = input;
+		behaviors.meshRender = avatar.transform.Find("Hull").GetComponent<MeshRenderer>();
+		behaviors.inputManager = avatar.GetComponent<UserInputCollider>();
 		behaviors.showBounds = false;
-		return avatar;
 	}
 
 	static void HitZone(string tag, Transform parent, float size)
