@@ -9,6 +9,9 @@
 //   wait seconds           lets the game run
 //   opponent Name | opponent join Room | opponent host Room | opponent ready | opponent leave
 //                          a second player's game: logs in, joins or hosts (1v1 FFA) a game room, gets ready, leaves it
+//   pad O down|up | pad LX|LY|RX|RY|LT|RT value
+//                          the OUYA controller: the O button, a stick or a trigger
+//   tap count              taps the touch screen (once: detonates an Explode shot; twice: camera on the player)
 //   drop Name              the server drops that player's connection (a lost connection)
 using System;
 using System.Reflection;
@@ -39,6 +42,12 @@ public static class Program
 				opponent = Drive(opponent, words);
 			else if (words[0] == "drop")
 				server.Drop(words[1]);
+			else if (words[0] == "pad" && words[1] == "O")
+				OuyaInputManager.OuyaButtonEvent.buttonPressEvent(OuyaSDK.OuyaPlayer.player1, OuyaSDK.KeyEnum.BUTTON_O, words[2] == "down" ? OuyaSDK.InputAction.KeyDown : OuyaSDK.InputAction.KeyUp);
+			else if (words[0] == "pad")
+				OuyaInputManager.SetAxis(words[1], float.Parse(words[2]));
+			else if (words[0] == "tap")
+				FingerGestures.Tap(Vector2.zero, int.Parse(words[1]));
 			else if (words[0] == "click")
 				Click(GameObject.Find(line.Substring(6)));
 			else

@@ -96,7 +96,7 @@ public class MatchTurnTests
 			Assert.Equal("58", Gm.timerLabel.text);
 			game.Run(57.3f);
 			Assert.Null(Turn(bob));
-			while (StaticData.IsMyTurn)
+			for (int i = 0; i < 100 && StaticData.IsMyTurn; i++)
 				game.Run(0.02f);
 			Assert.Equal("Time's up!", Shown);
 			game.Run(0.1f);
@@ -129,7 +129,7 @@ public class MatchTurnTests
 			ButtonO(OuyaSDK.InputAction.KeyUp);
 			game.Run(0.1f);
 			string shot = Said(o[0], "projectile").GetUtfString("projectileName");
-			while (GameObject.Find(shot) != null)
+			for (int i = 0; i < 1000 && GameObject.Find(shot) != null; i++)
 				game.Run(0.02f);
 			foreach (string name in new string[] { "Bob", "Carl", "Dan" })
 				o[2].Say("tImpact", Hole(At(name).x, -5));
