@@ -111,9 +111,6 @@ public class UITextList : MonoBehaviour
 public class UIGrid : MonoBehaviour
 {
 	public float cellWidth = 200f;
-	public float cellHeight = 200f;
-	public int maxPerLine = 0;
-	public bool sorted = true;
 	public bool repositionNow = false;
 
 	void Start()
@@ -130,6 +127,7 @@ public class UIGrid : MonoBehaviour
 		}
 	}
 
+	// Lines the active children up in a row, ordered by name.
 	public void Reposition()
 	{
 		List<Transform> list = new List<Transform>();
@@ -137,13 +135,9 @@ public class UIGrid : MonoBehaviour
 		{
 			if (t.gameObject.activeSelf) list.Add(t);
 		}
-		if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+		list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
 		for (int i = 0; i < list.Count; ++i)
-		{
-			int x = maxPerLine > 0 ? i % maxPerLine : i;
-			int y = maxPerLine > 0 ? i / maxPerLine : 0;
-			list[i].localPosition = new Vector3(cellWidth * x, -cellHeight * y, list[i].localPosition.z);
-		}
+			list[i].localPosition = new Vector3(cellWidth * i, 0f, list[i].localPosition.z);
 	}
 }
 

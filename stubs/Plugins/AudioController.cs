@@ -33,11 +33,6 @@ public static class AudioController
 		music = "Playlist";
 	}
 
-	public static string GetCurrentMusic()
-	{
-		return music;
-	}
-
 	public static void SetCategoryVolume(string name, float volume)
 	{
 		categoryVolumes[name] = volume;

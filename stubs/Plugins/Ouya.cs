@@ -26,8 +26,6 @@ public static class OuyaSDK
 	public class Product
 	{
 		public string identifier;
-		public string name;
-		public int priceInCents;
 	}
 
 	public interface IPurchaseListener
@@ -78,7 +76,6 @@ public static class OuyaSDK
 		{
 			Product product = new Product();
 			product.identifier = p.productId;
-			product.name = p.productId;
 			products.Add(product);
 		}
 		foreach (IGetProductsListener listener in productsListeners.ToArray())

@@ -102,7 +102,6 @@ namespace Sfs2X.Entities
 		public UserVariable GetVariable(string name) { return vars.Get(name); }
 		public List<UserVariable> GetVariables() { return vars.All(); }
 		public void SetVariable(UserVariable v) { vars.Set(v); }
-		public bool ContainsVariable(string name) { return vars.Get(name) != null; }
 		public override string ToString() { return "[User: " + Name + ", Id: " + Id + "]"; }
 	}
 
@@ -125,7 +124,6 @@ namespace Sfs2X.Entities
 		public List<User> UserList { get { return new List<User>(users); } }
 		public User GetUserById(int id) { return users.Find(u => u.Id == id); }
 		public User GetUserByName(string name) { return users.Find(u => u.Name == name); }
-		public bool ContainsUser(User user) { return users.Contains(user); }
 		public RoomVariable GetVariable(string name) { return vars.Get(name); }
 		public List<RoomVariable> GetVariables() { return vars.All(); }
 		public void SetVariable(RoomVariable v) { vars.Set(v); }
@@ -158,7 +156,6 @@ namespace Sfs2X.Entities.Managers
 		public Room GetRoomByName(string name) { return rooms.Find(r => r.Name == name); }
 		public Room GetRoomById(int id) { return rooms.Find(r => r.Id == id); }
 		public List<Room> GetRoomList() { return new List<Room>(rooms); }
-		public bool ContainsRoom(object idOrName) { return idOrName is int ? GetRoomById((int)idOrName) != null : GetRoomByName(idOrName as string) != null; }
 	}
 
 	public class SFSUserManager

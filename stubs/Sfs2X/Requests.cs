@@ -121,7 +121,7 @@ namespace Sfs2X.Requests
 
 	public class RoomPermissions
 	{
-		public bool AllowResizing, AllowPublicMessages, AllowNameChange, AllowPasswordStateChange;
+		public bool AllowResizing, AllowPublicMessages;
 	}
 
 	public class RoomExtension

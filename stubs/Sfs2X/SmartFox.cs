@@ -29,12 +29,10 @@ namespace Sfs2X
 			BuddyManager = new SFSBuddyManager();
 		}
 
-		public string Version { get { return "2.x (in-process stand-in)"; } }
 		internal ConfigData Config { get; private set; }
 		public bool IsConnected { get { Link l = link; return l != null && l.Open; } }
 		public User MySelf { get; private set; }
 		public Room LastJoinedRoom { get { return joined.Count == 0 ? null : joined[joined.Count - 1]; } }
-		public List<Room> JoinedRooms { get { return new List<Room>(joined); } }
 		public SFSRoomManager RoomManager { get; private set; }
 		public SFSUserManager UserManager { get; private set; }
 		public SFSBuddyManager BuddyManager { get; private set; }
@@ -72,11 +70,6 @@ namespace Sfs2X
 			List<EventListenerDelegate> ls;
 			if (!listeners.TryGetValue(eventType, out ls)) listeners[eventType] = ls = new List<EventListenerDelegate>();
 			ls.Add(listener);
-		}
-		public void RemoveEventListener(string eventType, EventListenerDelegate listener)
-		{
-			List<EventListenerDelegate> ls;
-			if (listeners.TryGetValue(eventType, out ls)) ls.Remove(listener);
 		}
 		public void RemoveAllEventListeners() { listeners.Clear(); }
 		public void AddLogListener(LogLevel level, EventListenerDelegate listener)

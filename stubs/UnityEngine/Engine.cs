@@ -137,11 +137,6 @@ namespace UnityEngine
 			phase = PIdle;
 		}
 
-		public static void Frames(int n)
-		{
-			for (int i = 0; i < n; i++) Frame();
-		}
-
 		public static void Run(float seconds)
 		{
 			double end = time + seconds - 1e-5;

@@ -29,7 +29,6 @@ namespace UnityEngine
 		public Object() { id = ++lastId; }
 
 		public virtual string name { get { return objName; } set { objName = value; } }
-		public int GetInstanceID() { return id; }
 
 		internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 		public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -214,12 +213,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return Engine.objects.FindAll(g => !g.destroyed && g.tagName == tag && g.activeInHierarchy).ToArray();
-		}
 	}
 
 	public class Component : Object
@@ -302,7 +295,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.method == methodName); }
 		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.root == routine); }
 		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
 
 		public void Invoke(string methodName, float time) { StartCoroutine(Invoker(methodName, time)); }
 
@@ -313,7 +305,6 @@ namespace UnityEngine
 			if (m != null) m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[1]);
 		}
 
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }

@@ -19,18 +19,7 @@ namespace UnityEngine
 		public static implicit operator LayerMask(int i) { return new LayerMask { mask = i }; }
 
 		public static int NameToLayer(string name) { return name == "" ? -1 : Array.IndexOf(names, name); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? names[layer] : ""; }
 
-		public static int GetMask(params string[] layerNames)
-		{
-			int m = 0;
-			foreach (string n in layerNames)
-			{
-				int l = NameToLayer(n);
-				if (l >= 0) m |= 1 << l;
-			}
-			return m;
-		}
 	}
 
 	public struct Ray
@@ -40,7 +29,6 @@ namespace UnityEngine
 		public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
 		public Vector3 origin { get { return o; } set { o = value; } }
 		public Vector3 direction { get { return d; } set { d = value.normalized; } }
-		public Vector3 GetPoint(float distance) { return o + d * distance; }
 	}
 
 	public struct RaycastHit
@@ -115,7 +103,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Sleep() { velocity = angularVelocity = Vector3.zero; }
 	}
 
 	public class ConstantForce : Behaviour
@@ -127,7 +114,6 @@ namespace UnityEngine
 	{
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
 
 		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 

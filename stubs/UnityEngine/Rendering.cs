@@ -14,8 +14,6 @@ namespace UnityEngine
 		Material shared;
 		[NonSerialized] bool instanced;
 
-		public Material sharedMaterial { get { return shared; } set { shared = value; instanced = false; } }
-
 		public Material material
 		{
 			get
@@ -51,7 +49,6 @@ namespace UnityEngine
 		public Material() { }
 		public Material(Material source) { name = source.name; CopyPropertiesFromMaterial(source); }
 
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
 		public Vector2 GetTextureOffset(string propertyName) { Vector2 v; return offsets.TryGetValue(propertyName, out v) ? v : Vector2.zero; }
 

@@ -19,8 +19,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return fixedDeltaTime * scale; } }
 		public static float time { get { return (float)Engine.time; } }
 		public static float timeScale { get { return scale; } set { scale = Math.Max(0, value); } }
-		public static int frameCount { get { return Engine.frame; } }
-		public static float realtimeSinceStartup { get { return (float)Engine.realTime; } }
 	}
 
 	public static class Input
@@ -30,8 +28,6 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get { return mouse; } }
 		public static bool GetMouseButton(int b) { return b == 0 && button; }
-		public static bool GetMouseButtonDown(int b) { return b == 0 && button && !last; }
-		public static bool GetMouseButtonUp(int b) { return b == 0 && !button && last; }
 	}
 
 	public static class Application
@@ -57,16 +53,7 @@ namespace UnityEngine
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { object v; return prefs.TryGetValue(key, out v) && v is int i ? i : defaultValue; }
 		public static void SetInt(string key, int value) { prefs[key] = value; }
-		public static float GetFloat(string key) { return GetFloat(key, 0); }
-		public static float GetFloat(string key, float defaultValue) { object v; return prefs.TryGetValue(key, out v) && v is float f ? f : defaultValue; }
-		public static void SetFloat(string key, float value) { prefs[key] = value; }
-		public static string GetString(string key) { return GetString(key, ""); }
-		public static string GetString(string key, string defaultValue) { object v; return prefs.TryGetValue(key, out v) && v is string s ? s : defaultValue; }
-		public static void SetString(string key, string value) { prefs[key] = value; }
-		public static bool HasKey(string key) { return prefs.ContainsKey(key); }
-		public static void DeleteKey(string key) { prefs.Remove(key); }
 		public static void DeleteAll() { prefs.Clear(); }
-		public static void Save() { }
 	}
 
 	public static class Resources
@@ -80,13 +67,11 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Write("", message); }
-		public static void LogWarning(object message) { Write("Warning: ", message); }
 		public static void LogError(object message) { Write("Error: ", message); }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void Break() { }
 
 		static void Write(string kind, object message)
 		{
