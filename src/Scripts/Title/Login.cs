@@ -25,7 +25,6 @@ public class Login : MonoBehaviour
 	void Start()
 	{
 		EtceteraAndroid.hideProgressDialog();
-		AudioController.PlayMusic("Lobby");
 	}
 
 	void FixedUpdate()
