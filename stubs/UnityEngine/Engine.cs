@@ -23,7 +23,7 @@ namespace UnityEngine
 		static List<MonoBehaviour> building;
 		static bool dirty;
 		internal static string pendingLevel;
-		internal static double time, realTime;
+		internal static double time;
 		internal static int frame, phase = PIdle;
 
 		public static bool Verbose;
@@ -102,7 +102,6 @@ namespace UnityEngine
 		{
 			frame++;
 			time += Time.deltaTime;
-			realTime += Time.fixedDeltaTime;
 			phase = PStart;
 			RunStarts();
 			phase = PFixed;
@@ -133,7 +132,6 @@ namespace UnityEngine
 				pendingLevel = null;
 				DoLoad(n);
 			}
-			Input.last = Input.button;
 			phase = PIdle;
 		}
 
@@ -162,13 +160,13 @@ namespace UnityEngine
 			Physics.gravity = new Vector3(0, -9.81f, 0);
 			building = null;
 			pendingLevel = null;
-			time = realTime = 0;
+			time = 0;
 			frame = 0;
 			phase = PIdle;
 			Time.timeScale = 1;
 			Time.fixedDeltaTime = 0.02f;
 			Input.mouse = Vector3.zero;
-			Input.button = Input.last = false;
+			Input.button = false;
 			PlayerPrefs.DeleteAll();
 			Application.loadedLevelName = "";
 			Application.platform = RuntimePlatform.Android;

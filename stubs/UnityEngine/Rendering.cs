@@ -9,8 +9,6 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		// Stand-in addition: the size of the (unit) mesh, scaled by the transform for bounds.
-		public Vector3 meshSize = Vector3.one;
 		Material shared;
 		[NonSerialized] bool instanced;
 
@@ -32,8 +30,9 @@ namespace UnityEngine
 		{
 			get
 			{
+				// a unit mesh, scaled by the transform
 				Vector3 s = transform.lossyScale;
-				return new Bounds(transform.position, new Vector3(Math.Abs(s.x * meshSize.x), Math.Abs(s.y * meshSize.y), Math.Abs(s.z * meshSize.z)));
+				return new Bounds(transform.position, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)));
 			}
 		}
 	}

@@ -24,7 +24,7 @@ namespace UnityEngine
 	public static class Input
 	{
 		internal static Vector3 mouse;
-		internal static bool button, last;
+		internal static bool button;
 
 		public static Vector3 mousePosition { get { return mouse; } }
 		public static bool GetMouseButton(int b) { return b == 0 && button; }
