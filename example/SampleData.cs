@@ -12,17 +12,7 @@ public static class SampleData
 	public static Server NewServer()
 	{
 		Server server = new Server(Host, Port);
-		server.Items = new SFSArray();
-		// id, desc, image, cost, type (1 hat, 2 armor, 3 glasses, 4 flag), attack, defense, life, bunge, coins, xp
-		AddItem(server, 1, "Pirate Hat", "pirate_hat", 500, 1, 5, 0, 0, 0, 0, 0);
-		AddItem(server, 2, "Top Hat", "top_hat", 900, 1, 0, 5, 0, 0, 5, 0);
-		AddItem(server, 3, "Basic Armor", "basic_armor", 0, 2, 0, 5, 0, 0, 0, 0);
-		AddItem(server, 4, "Iron Armor", "iron_armor", 1500, 2, 0, 20, 10, 0, 0, 0);
-		AddItem(server, 5, "Golden Armor", "golden_armor", 5000, 2, 10, 30, 20, 0, 0, 0);
-		AddItem(server, 6, "Sun Glasses", "sun_glasses", 300, 3, 5, 0, 0, 10, 0, 0);
-		AddItem(server, 7, "Goggles", "goggles", 700, 3, 0, 0, 0, 20, 0, 10);
-		AddItem(server, 8, "Jolly Roger", "jolly_roger", 400, 4, 10, 0, 0, 0, 0, 5);
-		AddItem(server, 9, "White Flag", "white_flag", 200, 4, 0, 0, 5, 0, 5, 0);
+		server.Items = Items();
 
 		server.Levels = new SFSArray();
 		int[] mins = new int[] { 0, 100, 300, 600, 1000, 1500, 2100, 2800, 3600, 4500, 5500, 6600, 7800 };
@@ -57,7 +47,24 @@ public static class SampleData
 		return server;
 	}
 
-	static void AddItem(Server server, int id, string desc, string image, int cost, int type, int attack, int defense, int life, int bunge, int coins, int xp)
+	// The catalogue, whose images are also the items' art.
+	public static SFSArray Items()
+	{
+		SFSArray items = new SFSArray();
+		// id, desc, image, cost, type (1 hat, 2 armor, 3 glasses, 4 flag), attack, defense, life, bunge, coins, xp
+		AddItem(items, 1, "Pirate Hat", "pirate_hat", 500, 1, 5, 0, 0, 0, 0, 0);
+		AddItem(items, 2, "Top Hat", "top_hat", 900, 1, 0, 5, 0, 0, 5, 0);
+		AddItem(items, 3, "Basic Armor", "basic_armor", 0, 2, 0, 5, 0, 0, 0, 0);
+		AddItem(items, 4, "Iron Armor", "iron_armor", 1500, 2, 0, 20, 10, 0, 0, 0);
+		AddItem(items, 5, "Golden Armor", "golden_armor", 5000, 2, 10, 30, 20, 0, 0, 0);
+		AddItem(items, 6, "Sun Glasses", "sun_glasses", 300, 3, 5, 0, 0, 10, 0, 0);
+		AddItem(items, 7, "Goggles", "goggles", 700, 3, 0, 0, 0, 20, 0, 10);
+		AddItem(items, 8, "Jolly Roger", "jolly_roger", 400, 4, 10, 0, 0, 0, 0, 5);
+		AddItem(items, 9, "White Flag", "white_flag", 200, 4, 0, 0, 5, 0, 5, 0);
+		return items;
+	}
+
+	static void AddItem(SFSArray items, int id, string desc, string image, int cost, int type, int attack, int defense, int life, int bunge, int coins, int xp)
 	{
 		SFSObject item = new SFSObject();
 		item.PutInt("id", id);
@@ -71,6 +78,6 @@ public static class SampleData
 		item.PutInt("bunge", bunge);
 		item.PutInt("coins", coins);
 		item.PutInt("xp", xp);
-		server.Items.AddSFSObject(item);
+		items.AddSFSObject(item);
 	}
 }

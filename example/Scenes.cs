@@ -4,12 +4,12 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Sfs2X.Entities.Data;
 using UnityEngine;
 
 public static class Scenes
 {
 	public static readonly string[] LevelScenes = new string[] { "zen", "shuttle", "robin", "metropolis", "medieval", "ferris", "dragons" };
-	public static readonly string[] ItemImages = new string[] { "pirate_hat", "top_hat", "basic_armor", "iron_armor", "golden_armor", "sun_glasses", "goggles", "jolly_roger", "white_flag" };
 
 	public static void Register()
 	{
@@ -21,8 +21,10 @@ public static class Scenes
 		Engine.RegisterScene("shop", Shop);
 		foreach (string level in LevelScenes)
 			Engine.RegisterScene(level, Level);
-		foreach (string image in ItemImages)
+		ISFSArray items = SampleData.Items();
+		for (int i = 0; i < items.Count; i++)
 		{
+			string image = items.GetSFSObject(i).GetUtfString("image");
 			Material material = new Material();
 			material.name = image;
 			material.mainTexture = new Texture2D(1, 1) { name = image };
