@@ -97,12 +97,19 @@ public class Game : IDisposable
 		Assert.Equal("gameroom", Application.loadedLevelName);
 	}
 
-	// Alice hosts a 1v1 FFA room that Bob joins; both get ready and the level scene loads.
-	public Opponent StartMatch()
+	// Alice hosts a 1v1 FFA room "Arena" that Bob joins.
+	public Opponent HostWithBob()
 	{
 		Host("Alice", "Arena", "ffa", "_1v1");
 		Opponent bob = Join("Bob");
 		bob.Join("Arena");
+		return bob;
+	}
+
+	// Alice hosts a 1v1 FFA room that Bob joins; both get ready and the level scene loads.
+	public Opponent StartMatch()
+	{
+		Opponent bob = HostWithBob();
 		Run(0.2f);
 		Do("RoomManager.OnReady");
 		bob.Ready();

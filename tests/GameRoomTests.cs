@@ -90,9 +90,7 @@ public class GameRoomTests
 	{
 		using (Game game = new Game())
 		{
-			game.Host("Alice", "Arena", "ffa", "_1v1");
-			Opponent bob = game.Join("Bob");
-			bob.Join("Arena");
+			Opponent bob = game.HostWithBob();
 			Game.Do("RoomManager.OnShipLeft");
 			game.Run(0.1f);
 			Assert.Equal("Seabuscuit", Room.shipNameLbl.text);
@@ -145,9 +143,7 @@ public class GameRoomTests
 	{
 		using (Game game = new Game())
 		{
-			game.Host("Alice", "Arena", "ffa", "_1v1");
-			Opponent bob = game.Join("Bob");
-			bob.Join("Arena");
+			Opponent bob = game.HostWithBob();
 			Game.Do("RoomManager.ReadyCheck");
 			game.Run(0.1f);
 			Assert.True(Seen(bob, "Alice", "ready").GetBoolValue());
@@ -169,9 +165,7 @@ public class GameRoomTests
 	{
 		using (Game game = new Game())
 		{
-			game.Host("Alice", "Arena", "ffa", "_1v1");
-			Opponent bob = game.Join("Bob");
-			bob.Join("Arena");
+			Opponent bob = game.HostWithBob();
 			Game.Do("RoomManager.ReadyCheck");
 			game.Run(0.1f);
 			Game.Do("RoomManager.ReadyCheck");
@@ -201,9 +195,7 @@ public class GameRoomTests
 	{
 		using (Game game = new Game())
 		{
-			game.Host("Alice", "Arena", "ffa", "_1v1");
-			Opponent bob = game.Join("Bob");
-			bob.Join("Arena");
+			Opponent bob = game.HostWithBob();
 			bob.Ext("init", new SFSObject());
 			game.Run(0.1f);
 			Game.Do("RoomManager.chatInput [-]");

@@ -313,9 +313,7 @@ public class LobbyTests
 	{
 		using (Game game = new Game())
 		{
-			game.Host("Alice", "Arena", "ffa", "_1v1");
-			Opponent bob = game.Join("Bob");
-			bob.Join("Arena");
+			Opponent bob = game.HostWithBob();
 			bob.Ext("init", new SFSObject());
 			game.Run(0.2f);
 			Program.Click(GameObject.Find("/UI Root (2D)/Camera/Anchor/Avatar21/PlayerName"));

@@ -290,9 +290,7 @@ public class OtherScriptsTests
 	{
 		using (Game game = new Game())
 		{
-			game.Host("Alice", "Arena", "ffa", "_1v1");
-			Opponent bob = game.Join("Bob");
-			bob.Join("Arena");
+			Opponent bob = game.HostWithBob();
 			bob.Ext("init", new Sfs2X.Entities.Data.SFSObject());
 			game.Run(0.5f);
 			Assert.Equal(3, StaticData.me.level);
