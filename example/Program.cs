@@ -13,6 +13,7 @@
 //                          the OUYA controller: the O button, a stick or a trigger
 //   tap count              taps the touch screen (once: detonates an Explode shot; twice: camera on the player)
 //   drop Name              the server drops that player's connection (a lost connection)
+// A line that throws prints the exception's type and message, and the game goes on.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -36,22 +37,30 @@ public static class Program
 				continue;
 			Console.WriteLine("> " + line);
 			string[] words = line.Split(new char[] { ' ' }, 3);
-			if (words[0] == "wait")
-				Engine.Run(float.Parse(words[1]));
-			else if (words[0] == "opponent")
-				opponent = Drive(opponent, words);
-			else if (words[0] == "drop")
-				server.Drop(words[1]);
-			else if (words[0] == "pad" && words[1] == "O")
-				OuyaInputManager.OuyaButtonEvent.buttonPressEvent(OuyaSDK.OuyaPlayer.player1, OuyaSDK.KeyEnum.BUTTON_O, words[2] == "down" ? OuyaSDK.InputAction.KeyDown : OuyaSDK.InputAction.KeyUp);
-			else if (words[0] == "pad")
-				OuyaInputManager.SetAxis(words[1], float.Parse(words[2]));
-			else if (words[0] == "tap")
-				FingerGestures.Tap(Vector2.zero, int.Parse(words[1]));
-			else if (words[0] == "click")
-				Click(GameObject.Find(line.Substring(6)));
-			else
-				Do(line);
+			try
+			{
+				if (words[0] == "wait")
+					Engine.Run(float.Parse(words[1]));
+				else if (words[0] == "opponent")
+					opponent = Drive(opponent, words);
+				else if (words[0] == "drop")
+					server.Drop(words[1]);
+				else if (words[0] == "pad" && words[1] == "O")
+					OuyaInputManager.OuyaButtonEvent.buttonPressEvent(OuyaSDK.OuyaPlayer.player1, OuyaSDK.KeyEnum.BUTTON_O, words[2] == "down" ? OuyaSDK.InputAction.KeyDown : OuyaSDK.InputAction.KeyUp);
+				else if (words[0] == "pad")
+					OuyaInputManager.SetAxis(words[1], float.Parse(words[2]));
+				else if (words[0] == "tap")
+					FingerGestures.Tap(Vector2.zero, int.Parse(words[1]));
+				else if (words[0] == "click")
+					Click(GameObject.Find(line.Substring(6)));
+				else
+					Do(line);
+			}
+			catch (Exception e)
+			{
+				// as Unity's console shows a script's exception; the game goes on
+				Console.WriteLine(e.GetType().Name + ": " + e.Message);
+			}
 			for (int i = 0; i < 50; i++)
 			{
 				Engine.Frame();
