@@ -285,6 +285,8 @@ public class LobbyTests
 			game.LogIn("Alice");
 			PrivateChatManager chat = Game.Script<PrivateChatManager>();
 			chat.maxLineWidth = 12;
+			List<BaseEvent> heard = new List<BaseEvent>();
+			SmartFoxConnection.Connection.AddEventListener(SFSEvent.PRIVATE_MESSAGE, heard.Add);
 			Whisper(bob, "Alice", "Hello");
 			game.Run(1.1f);
 			Assert.Equal(1f, chat.privateChatTween.tweenFactor);
@@ -295,12 +297,16 @@ public class LobbyTests
 			Assert.Equal("Hi Bob, abcdefghijklmnopqrstuvw x", Heard(bob, SFSEvent.PRIVATE_MESSAGE));
 			Assert.Equal(" Bob> Hello\n Alice> Hi\nBob,\nabcdefghijkl\nmnopqrstuvw\nx", chat.privateChatList.textLabel.text);
 			Assert.Equal(PrivateChatManager.BUSY_MESSAGE, Heard(carol, SFSEvent.PRIVATE_MESSAGE));
+			// her own two lines (to Bob, the busy reply to Carol) come back from the server: not answered
+			Assert.Equal(2, heard.FindAll(e => ((User)e.Params["sender"]).IsItMe).Count);
 			Game.Do("PrivateChatManager.EndPrivateChat");
 			Game.Do("PrivateChatManager.busyModeToggle");
 			Whisper(carol, "Alice", "Now?");
+			// a busy reply is not answered with another
+			Whisper(carol, "Alice", PrivateChatManager.BUSY_MESSAGE);
 			game.Run(0.1f);
 			Assert.Equal("", chat.privateChatList.textLabel.text);
-			Assert.Equal(2, carol.Events.FindAll(e => e.Type == SFSEvent.PRIVATE_MESSAGE).Count);
+			Assert.Equal(2, carol.Events.FindAll(e => e.Type == SFSEvent.PRIVATE_MESSAGE && ((User)e.Params["sender"]).Name == "Alice").Count);
 			Game.Do("PrivateChatManager.busyModeToggle");
 			Whisper(carol, "Alice", "Now!");
 			game.Run(0.1f);

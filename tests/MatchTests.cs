@@ -260,6 +260,8 @@ public class MatchTests
 		using (Game game = new Game())
 		{
 			Opponent bob = game.StartMatch();
+			// the map lies far behind the players: the shot's ray finds it by its layer
+			GameObject.Find("Level").transform.position = new Vector3(0, 0, 300);
 			Fire(game, 1f);
 			game.Run(0.2f);
 			ISFSObject impact = Got(bob, "tImpact");
@@ -312,9 +314,12 @@ public class MatchTests
 			Assert.Equal(350, game.Server.Accounts["Alice"].xp);
 			bob.SetVariables(new SFSUserVariable("lifeStat", 3));
 			Next(game, bob);
-			FireAt(game, bob, 1f);
+			// the shot lands in both hit zones at once: one hit
+			Fire(game, 1f);
+			Move(bob, GameObject.Find(Got(bob, "projectile").GetUtfString("projectileName")).transform.position);
+			game.Run(0.1f);
 			Assert.Equal(0, Got(bob, "healthUpdate").GetInt("newHealth"));
-			Assert.Contains(All(bob, "destroy"), d => d.GetUtfString("objectName") == "Bob");
+			Assert.Single(All(bob, "destroy"), d => d.GetUtfString("objectName") == "Bob");
 			Assert.Null(GameObject.Find("Bob"));
 			Assert.Equal("120", GM.scoreLabel.text);
 			Assert.Equal("10", GameObject.Find("XpScore(Clone)").GetComponent<UILabel>().text);

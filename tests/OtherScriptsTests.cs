@@ -48,6 +48,16 @@ public class OtherScriptsTests
 				Assert.Equal(v.x, shots[i].velocity.x, 2);
 				Assert.Equal(v.y, shots[i].velocity.y, 2);
 			}
+			// the left stick aims at the weapon's 60°, then a press on the ship that doesn't move
+			OuyaInputManager.SetAxis("LY", 1);
+			game.Run(0.2f);
+			OuyaInputManager.SetAxis("LY", 0);
+			Vector2 ship = Camera.main.WorldToScreenPoint(GameManager.Instance.playerCollider.transform.position);
+			FingerGestures.Drag(ship, ship, 0);
+			Hold(game, 1);
+			Vector3 last = Engine.Objects.Last(g => g.name == "Shell(Clone)").rigidbody.velocity;
+			Assert.Equal(48 * Mathf.Cos(60 * Mathf.Deg2Rad), last.x, 2);
+			Assert.Equal(48 * Mathf.Sin(60 * Mathf.Deg2Rad), last.y, 2);
 			Assert.Null(Engine.LastException);
 		}
 	}
@@ -210,11 +220,11 @@ public class OtherScriptsTests
 	}
 
 	[Fact]
-	public void WorldLimitsRestoreOnlyTheAxesOutside_AndAPerspectiveCameraIsLimitedAsAPoint()
+	public void WorldLimitsRestoreOnlyTheAxesOutsideToTheLastPositionInside_AndAPerspectiveCameraIsLimitedAsAPoint()
 	{
 		using (Game game = new Game())
 		{
-			WorldLimits ship = null, eye = null;
+			WorldLimits ship = null, eye = null, view = null;
 			Engine.Build(() =>
 			{
 				ship = new GameObject("Ship").AddComponent<WorldLimits>();
@@ -225,6 +235,13 @@ public class OtherScriptsTests
 				eye = cam.gameObject.AddComponent<WorldLimits>();
 				eye.useThisCamera = cam;
 				eye.maxX = 100;
+				Camera ortho = new GameObject("Cam").AddComponent<Camera>();
+				ortho.orthographic = true;
+				ortho.orthographicSize = 90;
+				view = ortho.gameObject.AddComponent<WorldLimits>();
+				view.useThisCamera = ortho;
+				view.resolution = WorldLimits.LimitResolution.Restore;
+				view.minY = -100; view.maxY = 300;
 			});
 			game.Run(0.05f);
 			ship.transform.position = new Vector3(150, 30, 0);
@@ -235,6 +252,15 @@ public class OtherScriptsTests
 			ship.transform.position = new Vector3(-150, 60, 2000);
 			game.Run(0.05f);
 			Assert.Equal(new Vector3(10, 30, 0), ship.transform.position);
+			// moved inside for a while, then out: back to where they were inside
+			ship.transform.position = new Vector3(60, 0, 0);
+			view.transform.position = new Vector3(0, 150, 0);
+			game.Run(0.05f);
+			ship.transform.position = new Vector3(120, 0, 0);
+			view.transform.position = new Vector3(0, 250, 0);
+			game.Run(0.05f);
+			Assert.Equal(new Vector3(60, 0, 0), ship.transform.position);
+			Assert.Equal(new Vector3(0, 150, 0), view.transform.position);
 		}
 	}
 

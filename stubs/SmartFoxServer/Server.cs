@@ -101,7 +101,8 @@ namespace SmartFoxServer
 						break;
 					case "priv":
 						SUser to = Online.FirstOrDefault(x => x.Id == (int)m["to"]);
-						if (to != null) To(to, new Msg(SFSEvent.PRIVATE_MESSAGE, "message", m["message"], "sender", W(u), "data", m["data"]));
+						// the sender gets it back too
+						if (to != null) To(new[] { to, u }.Distinct(), new Msg(SFSEvent.PRIVATE_MESSAGE, "message", m["message"], "sender", W(u), "data", m["data"]));
 						break;
 					case "uvars":
 						List<string> names = new List<string>();

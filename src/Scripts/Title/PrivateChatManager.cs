@@ -100,9 +100,13 @@ public class PrivateChatManager : MonoBehaviour
 		string message = (string)evt.Params["message"];
 		User sender = (User)evt.Params["sender"];
 
+		if (sender.IsItMe)
+			return;
+		
 		if (busyMode || (sender.Id != privateChatUserID && privateChatUserID != -1))
 		{
-			SendPrivateMessage(sender.Id, BUSY_MESSAGE);
+			if (((ISFSObject)evt.Params["data"]).GetUtfString("m") != BUSY_MESSAGE)
+				SendPrivateMessage(sender.Id, BUSY_MESSAGE);
 			return;
 		}
 		

@@ -63,6 +63,8 @@ public class WorldLimits : MonoBehaviour {
 		if (locked == true) {
 			lastGoodPosition = new Vector3(x, y, z);
 			transform.position = lastGoodPosition;
+		} else {
+			lastGoodPosition = transform.position;
 		}
 	}
 	
@@ -101,6 +103,8 @@ public class WorldLimits : MonoBehaviour {
 		if (locked == true) {
 			lastGoodPosition = new Vector3(x, y, z);
 			transform.position = lastGoodPosition;
+		} else {
+			lastGoodPosition = transform.position;
 		}
 	}
 }

@@ -86,7 +86,7 @@ public class Projectile : MonoBehaviour
 			if(bungeMode)
 					return;
 		
-				if(Physics.Raycast(mTransform.position, Vector3.forward, out hit, levelLayer))
+				if(Physics.Raycast(mTransform.position, Vector3.forward, out hit, Mathf.Infinity, levelLayer))
 				{			
 						Vector2 point = hit.textureCoord;
 			
@@ -194,7 +194,7 @@ public class Projectile : MonoBehaviour
 						return;
 				}
 
-				if(bungeMode && bungeVictims.Contains(victim.name))
+				if(bungeVictims.Contains(victim.name))
 				{
 					return;
 				}		

@@ -376,7 +376,7 @@ public class UserInputCollider : MonoBehaviour
 		
 		GameManager.Instance.firingAngle = tempAngle;
 		
-    	shootDirection = new Vector2(Mathf.Sin(Mathf.Deg2Rad * tempAngle), Mathf.Cos(Mathf.Deg2Rad * tempAngle));
+    	shootDirection = new Vector2(Mathf.Cos(Mathf.Deg2Rad * tempAngle), Mathf.Sin(Mathf.Deg2Rad * tempAngle));
 		angleLabel.text = ((int)tempAngle).ToString();
 		
 		if(flipped)
