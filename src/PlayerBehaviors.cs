@@ -45,7 +45,7 @@ public class PlayerBehaviors : MonoBehaviour {
 		thisCollider = collider;
 		rb = rigidbody;
 		
-		if((int)boundShape == (int)BoundType.Square)
+		if(boundShape == BoundType.Square)
 			groundedPointsIndex = new int[3] {BOT_L, BOT_M, BOT_R};
 		else
 			groundedPointsIndex = new int[3] {TOP_M, MID_L, MID_R};
@@ -90,7 +90,7 @@ public class PlayerBehaviors : MonoBehaviour {
 			rb.angularVelocity = Vector3.zero;
 		}
 		
-		if((int)boundShape == (int)BoundType.Square)
+		if(boundShape == BoundType.Square)
 			GetSquareBounds();
 		else
 			GetCircleBounds();

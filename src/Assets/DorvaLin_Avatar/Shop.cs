@@ -235,7 +235,7 @@ public class Shop : MonoBehaviour {
         if (this.kaTime >= 15f)
         {
             this.kaTime = 0f;
-            this.smartFox.Send((IRequest)new ExtensionRequest(Shop.STR_Ka, (ISFSObject)new SFSObject(), (Room)null, false));
+            this.smartFox.Send(new ExtensionRequest(Shop.STR_Ka, new SFSObject(), null, false));
         }
 
         this.smartFox.ProcessEvents();
@@ -315,7 +315,7 @@ public class Shop : MonoBehaviour {
 
         AudioController.PlayMusicPlaylist();
 
-        this.smartFox.Send((IRequest)new ExtensionRequest(Shop.STR_GetItems, (ISFSObject)new SFSObject(), (Room)null, false));
+        this.smartFox.Send(new ExtensionRequest(Shop.STR_GetItems, new SFSObject(), null, false));
 
         this.SetupUser(false);
         this.DisplayUser(false);

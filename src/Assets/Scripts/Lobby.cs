@@ -265,7 +265,7 @@ public class Lobby : MonoBehaviour {
 			if (users[i].Id == smartFox.MySelf.Id) continue;
 			GameObject user = (GameObject) Instantiate(listedUserPrefab);
 			user.name = users[i].Name;
-			UILabel label  = (UILabel) user.GetComponentInChildren<UILabel>();
+			UILabel label  = user.GetComponentInChildren<UILabel>();
 			label.text =users[i].Name;
 			if (users[i].IsOnline)
             {
@@ -297,7 +297,7 @@ public class Lobby : MonoBehaviour {
 			if (users[i].Id == smartFox.MySelf.Id) continue;
 			GameObject user = (GameObject) Instantiate(listedUserPrefab);
 			user.name = users[i].Name;
-			UILabel label  = (UILabel) user.GetComponentInChildren<UILabel>();
+			UILabel label  = user.GetComponentInChildren<UILabel>();
 			label.text = users[i].Name;
 			if (smartFox.BuddyManager.ContainsBuddy(users[i].Name))
 			{
@@ -525,9 +525,9 @@ public class Lobby : MonoBehaviour {
 		
 		smartFox.MySelf.SetVariable(new SFSUserVariable("lifeStat",(int)(StaticData.GameScoring.BaseLife * (1 + (float)StaticData.me.lifeStat/100))));
        	smartFox.MySelf.SetVariable(new SFSUserVariable("lifeMax", smartFox.MySelf.GetVariable("lifeStat").GetIntValue()));
-		smartFox.MySelf.SetVariable(new SFSUserVariable("attackStat", (int)StaticData.me.attackStat));
-		smartFox.MySelf.SetVariable(new SFSUserVariable("defenseStat", (int)StaticData.me.defenseStat));
-		smartFox.MySelf.SetVariable(new SFSUserVariable("bungeStat", (int)StaticData.me.bungeStat));		
+		smartFox.MySelf.SetVariable(new SFSUserVariable("attackStat", StaticData.me.attackStat));
+		smartFox.MySelf.SetVariable(new SFSUserVariable("defenseStat", StaticData.me.defenseStat));
+		smartFox.MySelf.SetVariable(new SFSUserVariable("bungeStat", StaticData.me.bungeStat));		
         
        	smartFox.Send(new SetUserVariablesRequest(smartFox.MySelf.GetVariables()));
 

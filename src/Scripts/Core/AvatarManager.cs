@@ -145,8 +145,8 @@ public class AvatarManager : MonoBehaviour
 				a.name = u.Name;
 				
 				// prevent remote sprite from drawing
-				Destroy(((GameObject)a.transform.Find("aimGauge").gameObject));
-				Destroy(((GameObject)a.transform.Find("WeaponRotationPivot/pPlane1").gameObject));
+				Destroy(a.transform.Find("aimGauge").gameObject);
+				Destroy(a.transform.Find("WeaponRotationPivot/pPlane1").gameObject);
 			}
 		}
 	}
@@ -326,7 +326,7 @@ public class AvatarManager : MonoBehaviour
 		weaponContainer.transform.localScale = GetWeaponContainerScale(shipIndex);
 		
 		GameObject subObject;
-		subObject = ((GameObject)weaponContainer.transform.Find("weapon").gameObject);
+		subObject = weaponContainer.transform.Find("weapon").gameObject;
 		
 		UISprite subObjectSpriteComponent;
 		
@@ -343,7 +343,7 @@ public class AvatarManager : MonoBehaviour
 		if(gameplayMode)
 		{
 			// WeaponMuzzle
-			subObject = ((GameObject)weaponContainer.transform.Find("WeaponMuzzle").gameObject);
+			subObject = weaponContainer.transform.Find("WeaponMuzzle").gameObject;
 			subObject.transform.localPosition = GetWeaponMuzzlePosition(shipIndex);
 		}
 	}
@@ -358,34 +358,34 @@ public class AvatarManager : MonoBehaviour
 		GameObject subObject;
 		
 		// body
-		subObject = ((GameObject)avatar.transform.Find("BodyGroup/body").gameObject);
+		subObject = avatar.transform.Find("BodyGroup/body").gameObject;
 		SetAvatarRendererMaterial(subObject.renderer, bodyIndex, defaultBody);
 		
 		// head
-		subObject = ((GameObject)avatar.transform.Find("BodyGroup/head").gameObject);
+		subObject = avatar.transform.Find("BodyGroup/head").gameObject;
 		SetAvatarRendererMaterial(subObject.renderer, headIndex, defaultHead);
 		
 		// flag
-		subObject = ((GameObject)avatar.transform.Find("BodyGroup/flag").gameObject);
+		subObject = avatar.transform.Find("BodyGroup/flag").gameObject;
 		SetAvatarRendererMaterial(subObject.renderer, flagIndex, defaultEmpty);
 		
 		// glasses
-		subObject = ((GameObject)avatar.transform.Find("BodyGroup/glasses").gameObject);
+		subObject = avatar.transform.Find("BodyGroup/glasses").gameObject;
 		SetAvatarRendererMaterial(subObject.renderer, glassesIndex, defaultEmpty);
 		
 		// hat
-		subObject = ((GameObject)avatar.transform.Find("BodyGroup/hat").gameObject);
+		subObject = avatar.transform.Find("BodyGroup/hat").gameObject;
 		SetAvatarRendererMaterial(subObject.renderer, hatIndex, defaultEmpty);
 		
 		
 		// weapon
-		subObject = ((GameObject)avatar.transform.Find("WeaponContainer").gameObject);
+		subObject = avatar.transform.Find("WeaponContainer").gameObject;
 		SetWeaponProperties(subObject, weaponIndex, shipIndex);
 		
 		
 		
 		// ship
-		subObject = ((GameObject)avatar.transform.Find("ship/Animations/Layer0").gameObject);
+		subObject = avatar.transform.Find("ship/Animations/Layer0").gameObject;
 		
 		UISprite subObjectSpriteComponent;
 		
@@ -407,7 +407,7 @@ public class AvatarManager : MonoBehaviour
 				yield break;
 				
 			case Ships.Leap:
-				subObject = ((GameObject)avatar.transform.Find("WeaponContainer").gameObject.transform.Find("weapon").gameObject);
+				subObject = avatar.transform.Find("WeaponContainer").gameObject.transform.Find("weapon").gameObject;
 				
 				UISprite sprite = subObject.GetComponent(typeof(UISprite)) as UISprite;
 				
@@ -440,7 +440,7 @@ public class AvatarManager : MonoBehaviour
 	
 	public void AnimationLayer0(GameObject avatar, bool enable)
 	{
-		GameObject subObject = ((GameObject)avatar.transform.Find("ship/Animations/Layer0").gameObject);
+		GameObject subObject = avatar.transform.Find("ship/Animations/Layer0").gameObject;
 		
 		UISprite spriteComponent = subObject.GetComponent(typeof(UISprite)) as UISprite;
 		
@@ -452,7 +452,7 @@ public class AvatarManager : MonoBehaviour
 	
 	public void AnimationLayer1(GameObject avatar, bool enable, int shipIdx)
 	{
-		GameObject subObject = ((GameObject)avatar.transform.Find("ship/Animations/Layer1Container/Layer1").gameObject);
+		GameObject subObject = avatar.transform.Find("ship/Animations/Layer1Container/Layer1").gameObject;
 		
 		UISprite subObjectSpriteComponent = subObject.GetComponent(typeof(UISprite)) as UISprite;
 		

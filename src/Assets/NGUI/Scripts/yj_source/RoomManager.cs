@@ -304,7 +304,7 @@ public class RoomManager : MonoBehaviour
 		ISFSObject data = (SFSObject)evt.Params["data"];
 		
 		if (message == "chat")
-			chatList.Add(((User)sender).Name + ">" + data.GetUtfString("l"));
+			chatList.Add(sender.Name + ">" + data.GetUtfString("l"));
 	}
 	
 	#endregion
@@ -335,7 +335,7 @@ public class RoomManager : MonoBehaviour
 		smartFox.AddEventListener(SFSBuddyEvent.BUDDY_REMOVE, OnBuddyRemoved);
 		
 		smartFox.AddLogListener(LogLevel.DEBUG, OnDebugMessage);
-		if (((UserVariable)smartFox.LastJoinedRoom.GetVariable("owner")).GetIntValue()==smartFox.MySelf.Id){
+		if (smartFox.LastJoinedRoom.GetVariable("owner").GetIntValue()==smartFox.MySelf.Id){
 			StaticData.IsMyTurn = true;
 			owner = true;
 		}else{
@@ -345,7 +345,7 @@ public class RoomManager : MonoBehaviour
 		
 		room = smartFox.LastJoinedRoom;
 		
-		gameLevel = ((UserVariable)room.GetVariable("gametype")).GetIntValue();
+		gameLevel = room.GetVariable("gametype").GetIntValue();
 		
 		//Create avatars
 		avatarManager = avatarManagerHost.GetComponent<AvatarManager>();
@@ -408,7 +408,7 @@ public class RoomManager : MonoBehaviour
 	
 	void OnRoomVariablesUpdate(BaseEvent evt){
 		readyLock = false;
-		gameLevel = ((UserVariable)room.GetVariable("gametype")).GetIntValue();
+		gameLevel = room.GetVariable("gametype").GetIntValue();
 		SetupRoomList ();
 	}
 	
@@ -603,7 +603,7 @@ public class RoomManager : MonoBehaviour
 	}
 	
 	private void SetupRoomData(){
-		StaticData.GameLevel level = (StaticData.GameLevel)((UserVariable)room.GetVariable("gametype")).GetIntValue();
+		StaticData.GameLevel level = (StaticData.GameLevel)room.GetVariable("gametype").GetIntValue();
 		
 		switch (level){
 		case StaticData.GameLevel.Dragons:
@@ -636,13 +636,13 @@ public class RoomManager : MonoBehaviour
 			break;
 		}
 		
-		if (((UserVariable)room.GetVariable("group")).GetStringValue()=="FFA"){
+		if (room.GetVariable("group").GetStringValue()=="FFA"){
 			roomGameType.text = "Free For All";
 		}
 		else{
 			roomGameType.text = "Team Deathmatch";
 		}
-		int qta = ((UserVariable)room.GetVariable("qta")).GetIntValue();
+		int qta = room.GetVariable("qta").GetIntValue();
 		switch (qta){
 		case 1:
 			roomUsersQta.text = "1 Vs 1";
@@ -873,7 +873,7 @@ public class RoomManager : MonoBehaviour
 		User user = (User)evt.Params["user"];
 		Room room = (Room)evt.Params["room"];
 		
-		if (((UserVariable)room.GetVariable("owner")).GetIntValue()==user.Id){
+		if (room.GetVariable("owner").GetIntValue()==user.Id){
 			foreach (User item in room.UserList){
 				if (item.Id!=user.Id && smartFox!=null){
 					if (smartFox.MySelf==item){
@@ -923,7 +923,7 @@ public class RoomManager : MonoBehaviour
 		switch (cmd)
 		{
 		case "go" :
-			StaticData.GameLevel level = (StaticData.GameLevel)((UserVariable)room.GetVariable("gametype")).GetIntValue();
+			StaticData.GameLevel level = (StaticData.GameLevel)room.GetVariable("gametype").GetIntValue();
 			UnregisterSFSSceneCallbacks();
 			Resources.UnloadUnusedAssets();
 			switch (level){

@@ -311,7 +311,7 @@ public class GameManager : MonoBehaviour
 							GameObject player = GameObject.Find(s);
 							if(player == null)
 								{
-								if(((UserVariable)room.GetVariable("group")).GetStringValue() == "TD")
+								if(room.GetVariable("group").GetStringValue() == "TD")
 								{
 									User u = room.GetUserByName(s);
 									if(u != null)
@@ -327,9 +327,9 @@ public class GameManager : MonoBehaviour
 								}
 								Debug.Log("Bunge fall death detected.");
 					  		sfs.MySelf.SetVariable(new SFSUserVariable("money", 
-					     		(int)(sfs.MySelf.GetVariable("money").GetIntValue() + StaticData.GameScoring.Kill)));
+					     		sfs.MySelf.GetVariable("money").GetIntValue() + StaticData.GameScoring.Kill));
 		   					sfs.MySelf.SetVariable(new SFSUserVariable("xp", 
-									(int)(sfs.MySelf.GetVariable("xp").GetIntValue() + StaticData.GameScoring.XpKill)));
+									sfs.MySelf.GetVariable("xp").GetIntValue() + StaticData.GameScoring.XpKill));
 									RegisterPlayerKill(s);
 
 								}
@@ -718,7 +718,7 @@ public class GameManager : MonoBehaviour
 			    shoot = Instantiate(scatterShot, muzzle.position, Quaternion.identity) as Projectile;
 					shoot.transform.localScale *= shoot.transform.localScale.z;
 			    shoot.constantForce.force = windForce;
-		    	shoot.name = STR_Scatter2 + Random.Range(0,10000);;
+		    	shoot.name = STR_Scatter2 + Random.Range(0,10000);
 					shoot.GetComponent<Projectile>().bungeIndex = bungeIndex;	
 					if(specialSelection.selector >= 0 && specialSelection.special == StaticData.Specials.MoreDamage)
 					{
