@@ -389,7 +389,7 @@ public class Shop : MonoBehaviour {
         for (int i = 0; i < StaticData._myItems.Count; i++) {
             GameObject newItem = UnityEngine.Object.Instantiate(this.userItemPrefab) as GameObject;
             newItem.transform.parent = this.itemsGrid.transform;
-            newItem.transform.localScale = new Vector3(1f, 1f, 1f);
+            newItem.transform.localScale = Vector3.one;
             newItem.transform.localPosition = new Vector3(0f, 0f, -8f);
             newItem.GetComponent<UIDragObject>().target = this.itemsGrid.transform;
             newItem.GetComponent<UIButtonMessage>().target = newItem;
@@ -398,8 +398,7 @@ public class Shop : MonoBehaviour {
             UISprite sprite = newItem.GetComponentInChildren<UISprite>();
             newItem.GetComponentInChildren<UILabel>().text = itemdata.name;
             newItem.name = itemdata.name;
-            int type = itemdata.type;
-            switch (type) {
+            switch (itemdata.type) {
                 case 1:
                     if (StaticData.me.hat != itemdata.id) {
                         sprite.spriteName = Shop.STR_Hat;
@@ -436,8 +435,7 @@ public class Shop : MonoBehaviour {
     }
 
     public void ItemClicked(int id, UISprite sprite) {
-        int type = StaticData.allItems[id].type;
-        switch (type) {
+        switch (StaticData.allItems[id].type) {
             case 1:
                 if (StaticData.me.hat == id) {
                     id = 0;
@@ -687,8 +685,7 @@ public class Shop : MonoBehaviour {
 
     public void BuyThis()
     {
-        StaticData.item item = null;
-        item = StaticData.allItems[this.activeItems[this.itemIdx[this.selectedPnl]]];
+        StaticData.item item = StaticData.allItems[this.activeItems[this.itemIdx[this.selectedPnl]]];
         if (StaticData._myItems.ContainsKey(item.id))
         {
             this.message.Message("You own it already!");
@@ -731,14 +728,12 @@ public class Shop : MonoBehaviour {
             this.prevStatus.flag = StaticData.me.flag;
             this.prevStatus.glasses = StaticData.me.glass;
             this.prevStatus.hat = StaticData.me.hat;
-            StaticData.item item = null;
-            item = StaticData.allItems[this.activeItems[this.itemIdx[this.selectedPnl]]];
+            StaticData.item item = StaticData.allItems[this.activeItems[this.itemIdx[this.selectedPnl]]];
             if (item.material == null) {
 				item.material = Resources.Load(item.image) as Material;
             }
             this.itemToTryName.text = item.name;
-            int type = item.type;
-            switch (type) {
+            switch (item.type) {
                 case 1:
                     this.hat1.material.CopyPropertiesFromMaterial(item.material);
                     StaticData.me.hat = item.id;
@@ -935,14 +930,13 @@ public class Shop : MonoBehaviour {
     }
 
     public void OnExtensionResponse(BaseEvent evt) {
-        string @string = (string)evt.Params[Shop.STR_Cmd];
+        string cmd = (string)evt.Params[Shop.STR_Cmd];
         SFSObject sfsobject = (SFSObject)evt.Params[Shop.STR_Params];
-        string key = @string;
-        if (key != null) {
-            if (!(key == Shop.STR_MyItems)) {
-                if (key != Shop.STR_Levels) {
-                    if (key != Shop.STR_AllItems) {
-                        if (key != Shop.STR_ItemAdded) {
+        if (cmd != null) {
+            if (!(cmd == Shop.STR_MyItems)) {
+                if (cmd != Shop.STR_Levels) {
+                    if (cmd != Shop.STR_AllItems) {
+                        if (cmd != Shop.STR_ItemAdded) {
                             return;
                         }
                         this.smartFox.Send(new ExtensionRequest(Shop.STR_GetItems, new SFSObject(), null, false));
