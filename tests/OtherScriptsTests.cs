@@ -303,10 +303,10 @@ public class OtherScriptsTests
 			Assert.Equal(2, labels[1].localScale.x);
 			Assert.Null(GameObject.Find("Debris"));
 			Assert.Equal(0.025f * Time.time, sky.renderer.material.GetTextureOffset("_MainTex").y, 3);
-			SoundManager.sharedShoundManager.PlayExplosion();
-			SoundManager.sharedShoundManager.PlayExplosion();
+			SoundManager.sharedSoundManager.PlayExplosion();
+			SoundManager.sharedSoundManager.PlayExplosion();
 			mute.PlayExplosion();
-			Assert.Equal(new[] { boom, boom }, SoundManager.sharedShoundManager.audio.oneShots);
+			Assert.Equal(new[] { boom, boom }, SoundManager.sharedSoundManager.audio.oneShots);
 			Assert.Empty(mute.audio.oneShots);
 		}
 	}

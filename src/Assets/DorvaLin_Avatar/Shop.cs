@@ -205,7 +205,7 @@ public class Shop : MonoBehaviour {
 
     private Shop.PurchaseListener pl;
 
-    private Shop.ProductsListner prL;
+    private Shop.ProductsListener prL;
 
     private bool nonOk;
 
@@ -244,7 +244,7 @@ public class Shop : MonoBehaviour {
     private void Awake() {
 
         pl = new PurchaseListener();
-        prL = new ProductsListner();
+        prL = new ProductsListener();
 
         OuyaSDK.registerGetProductsListener(prL);
         OuyaSDK.registerPurchaseListener(pl);
@@ -1035,7 +1035,7 @@ public class Shop : MonoBehaviour {
         }
     }
 
-    private class ProductsListner : OuyaSDK.IGetProductsListener {
+    private class ProductsListener : OuyaSDK.IGetProductsListener {
         public void OuyaGetProductsOnSuccess(List<OuyaSDK.Product> products) {
 
             Shop.Instance.productsOk = products;

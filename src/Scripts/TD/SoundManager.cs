@@ -3,12 +3,12 @@ using UnityEngine;
 [RequireComponent(typeof(AudioSource))]
 public class SoundManager : MonoBehaviour {
 
-	public static SoundManager sharedShoundManager = null;
+	public static SoundManager sharedSoundManager = null;
 	
 	public AudioClip explosionFx;
 
 	void Awake () {
-		sharedShoundManager = this;
+		sharedSoundManager = this;
 	}
 	
 	public void PlayExplosion()

@@ -308,10 +308,10 @@ public class UserInputCollider : MonoBehaviour
 		// verify its our turn before using input
 		if(!StaticData.IsMyTurn) return;
 		
-		float hThrottleLS = OuyaInputManager.GetAxis("LY", OuyaSDK.OuyaPlayer.player1);
-		float vThrottleLS = OuyaInputManager.GetAxis("LX", OuyaSDK.OuyaPlayer.player1);		
-		float hThrottleRS = OuyaInputManager.GetAxis("RY", OuyaSDK.OuyaPlayer.player1);
-		float vThrottleRS = OuyaInputManager.GetAxis("RX", OuyaSDK.OuyaPlayer.player1);	
+		float vThrottleLS = OuyaInputManager.GetAxis("LY", OuyaSDK.OuyaPlayer.player1);
+		float hThrottleLS = OuyaInputManager.GetAxis("LX", OuyaSDK.OuyaPlayer.player1);		
+		float vThrottleRS = OuyaInputManager.GetAxis("RY", OuyaSDK.OuyaPlayer.player1);
+		float hThrottleRS = OuyaInputManager.GetAxis("RX", OuyaSDK.OuyaPlayer.player1);	
 		float zoomOutRT =	OuyaInputManager.GetAxis("RT", OuyaSDK.OuyaPlayer.player1);	
 		float zoomInLT =	OuyaInputManager.GetAxis("LT", OuyaSDK.OuyaPlayer.player1);
 		
@@ -329,27 +329,27 @@ public class UserInputCollider : MonoBehaviour
 			orthoCam.desiredSize = defaultOrthoSize;
 		}
 		
-		if(vThrottleRS != 0f)
-		{
-			// adjust camera
-			Vector3 currentCamPosition = orthoCam.gameObject.transform.position;
-			orthoCam.HardTarget = null;
-			orthoCam.gameObject.transform.position = new Vector3(currentCamPosition.x + (vThrottleRS*5f), currentCamPosition.y, currentCamPosition.z);
-		}
-			
 		if(hThrottleRS != 0f)
 		{
 			// adjust camera
 			Vector3 currentCamPosition = orthoCam.gameObject.transform.position;
 			orthoCam.HardTarget = null;
-			orthoCam.gameObject.transform.position = new Vector3(currentCamPosition.x, currentCamPosition.y + (-hThrottleRS*5f), currentCamPosition.z);	
+			orthoCam.gameObject.transform.position = new Vector3(currentCamPosition.x + (hThrottleRS*5f), currentCamPosition.y, currentCamPosition.z);
+		}
+			
+		if(vThrottleRS != 0f)
+		{
+			// adjust camera
+			Vector3 currentCamPosition = orthoCam.gameObject.transform.position;
+			orthoCam.HardTarget = null;
+			orthoCam.gameObject.transform.position = new Vector3(currentCamPosition.x, currentCamPosition.y + (-vThrottleRS*5f), currentCamPosition.z);	
 		}
 		
-		if(vThrottleLS>0.3f&&thePlayer!=null)
+		if(hThrottleLS>0.3f&&thePlayer!=null)
 		{
 			thePlayer.SendMessage("Right", SendMessageOptions.DontRequireReceiver);
 		}
-		else if(vThrottleLS<-0.3f&&thePlayer!=null)
+		else if(hThrottleLS<-0.3f&&thePlayer!=null)
 		{
 			thePlayer.SendMessage("Left", SendMessageOptions.DontRequireReceiver);
 		}else if(thePlayer!=null){
@@ -368,7 +368,7 @@ public class UserInputCollider : MonoBehaviour
 		}		
 		
 		lookVal = weaponPivot.position.x + 5f;			
-		tempAngle = (weaponPivot.eulerAngles.z + hThrottleLS);
+		tempAngle = (weaponPivot.eulerAngles.z + vThrottleLS);
 		tempAngle = Mathf.Clamp(tempAngle, weaponAngleMin, weaponAngleMax);
 		
 		weaponPivot.eulerAngles = new Vector3 (0, 0, tempAngle );
