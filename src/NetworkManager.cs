@@ -45,6 +45,7 @@ public class NetworkManager : MonoBehaviour {
     private void Awake() {
         instance = this;
         smartFox = SmartFoxConnection.Connection;
+        if(smartFox == null) return;
         room = smartFox.LastJoinedRoom;
     }
 
@@ -354,8 +355,8 @@ public class NetworkManager : MonoBehaviour {
 
             }
 
-        } catch(System.Exception) {
-            
+        } catch(System.Exception e) {
+            Debug.LogError(e);
         }
 
     }
@@ -528,7 +529,8 @@ public class NetworkManager : MonoBehaviour {
             } else if(cmd == "youWin") {
                 HandleWinner(dt);
             }
-        } catch(System.Exception) {
+        } catch(System.Exception e) {
+            Debug.LogError(e);
         }
     }
 

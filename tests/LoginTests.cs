@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +47,21 @@ public class LoginTests
 			game.LogInFails("Alice");
 			Assert.StartsWith("Login failed: ", Game.Script<Login>().message.label.text);
 			Assert.False(SmartFoxConnection.IsInitialized);
+		}
+	}
+
+	[Fact]
+	public void AScreenOpenedBeforeLoggingInGoesBackToLoginWithoutAnError()
+	{
+		foreach (string scene in new string[] { "lobby", "gameroom", "shop", "zen" })
+		{
+			using (Game game = new Game())
+			{
+				Engine.LoadScene(scene);
+				game.Run(0.2f);
+				Assert.NotNull(Game.Script<Login>());
+				Assert.Empty(Engine.Log.Where(line => line.StartsWith("Error")));
+			}
 		}
 	}
 }

@@ -401,6 +401,7 @@ public class MatchTests
 			Fire(game, 1f);
 			FingerGestures.Tap(Vector2.zero, 1);
 			game.Run(0.3f);
+			FingerGestures.Tap(Vector2.zero, 1);
 			Assert.Single(All(bob, "explosion"));
 			Assert.Equal(5, All(bob, "tImpact").Length);
 			Assert.Equal(Got(bob, "projectile").GetUtfString("projectileName"), Got(bob, "destroy").GetUtfString("objectName"));

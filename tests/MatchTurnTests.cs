@@ -55,10 +55,10 @@ public class MatchTurnTests
 		return d;
 	}
 
-	// A terrain impact carving a 50 units wide hole centred at (x, y).
-	static SFSObject Hole(float x, float y)
+	// A terrain impact carving a 50 units wide hole (20 units with bunge 0) centred at (x, y).
+	static SFSObject Hole(float x, float y, int bunge = 3)
 	{
-		return Data("posX", x, "posY", y, "posZ", 0f, "objectName", "Level", "bungeIndex", 3, "texU", (x + 500) / 1000f, "texV", (y + 250) / 500f);
+		return Data("posX", x, "posY", y, "posZ", 0f, "objectName", "Level", "bungeIndex", bunge, "texU", (x + 500) / 1000f, "texV", (y + 250) / 500f);
 	}
 
 	static void Dies(Opponent p)
@@ -282,6 +282,7 @@ public class MatchTurnTests
 			bob.Say("healthUpdate", Data("userID", bob.Sfs.MySelf.Id, "newHealth", 40));
 			bob.Say("explosion", Data("bungeIndex", 2, "posX", 100f, "posY", 0f, "posZ", 0f));
 			bob.Say("tImpact", Hole(0, -10));
+			bob.Say("tImpact", Hole(200, -10, 0));
 			game.Run(0.1f);
 
 			Assert.True(Camera.mainCamera.transform.position.x > -150);
@@ -294,6 +295,8 @@ public class MatchTurnTests
 			Assert.NotNull(GameObject.Find("Explosion(Clone)"));
 			Assert.False(PixelLib.Instance.PixelCollisionFromAlpha(new Vector2(0.5f, 0.48f), "Level"));
 			Assert.True(PixelLib.Instance.PixelCollisionFromAlpha(new Vector2(0.6f, 0.48f), "Level"));
+			Assert.False(PixelLib.Instance.PixelCollisionFromAlpha(new Vector2(0.7f, 0.48f), "Level"));
+			Assert.True(PixelLib.Instance.PixelCollisionFromAlpha(new Vector2(0.72f, 0.48f), "Level"));
 
 			bob.Say("destroy", Data("objectName", "BobShot"));
 			game.Run(0.1f);
@@ -321,6 +324,12 @@ public class MatchTurnTests
 			FingerGestures.TwoFingerDrag(Vector2.zero, new Vector2(100, 0));
 			Assert.Equal(x - 50, cam.transform.position.x, 1);
 			Assert.Null(CamCtl.HardTarget);
+			// aiming with the left stick: no drag
+			OuyaInputManager.SetAxis("LY", 1);
+			game.Run(0.02f);
+			FingerGestures.TwoFingerDrag(Vector2.zero, new Vector2(100, 0));
+			OuyaInputManager.SetAxis("LY", 0);
+			Assert.Equal(x - 50, cam.transform.position.x, 1);
 
 			FingerGestures.Tap(Vector2.zero, 2);
 			game.Run(2f);

@@ -103,7 +103,8 @@ public class ShopTests
 			Assert.Equal("Not enough gold!", shop.message.label.text);
 			Game.Do("Shop.Pnl1");
 			Game.Do("Shop.BuyThis");
-			game.Run(0.5f);
+			// the next purchase comes while the owned items are still being listed
+			game.Run(0.15f);
 			Assert.Equal("200", shop.myGold.text);
 			Assert.Equal("basic_armor", Worn(shop.guiPlayer, "body"));
 			Assert.NotNull(GameObject.Find("Iron Armor"));

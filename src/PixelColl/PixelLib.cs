@@ -32,8 +32,6 @@ public class PixelLib : MonoBehaviour {
 
     private RunningLevel runningLevel = new RunningLevel();
     
-    private static Color[] levelColorArr = null;
-    
     public struct param
     {
         public int bungeIndex;
@@ -117,7 +115,7 @@ public class PixelLib : MonoBehaviour {
         int tX = 0;
         int tY = 0;
 
-        levelColorArr = impactLevels[p.bungeIndex].Mask.GetPixels();
+        Color[] levelColorArr = impactLevels[p.bungeIndex].Mask.GetPixels();
         expl = impactLevels[p.bungeIndex].ExplosionEffect;
         tX = impactLevels[p.bungeIndex].Mask.width;
         tY = impactLevels[p.bungeIndex].Mask.height;

@@ -78,6 +78,11 @@ namespace Sfs2X
 			if (!logListeners.TryGetValue(level, out ls)) logListeners[level] = ls = new List<EventListenerDelegate>();
 			ls.Add(listener);
 		}
+		public void RemoveLogListener(LogLevel level, EventListenerDelegate listener)
+		{
+			List<EventListenerDelegate> ls;
+			if (logListeners.TryGetValue(level, out ls)) ls.Remove(listener);
+		}
 
 		internal void Enqueue(Msg m) { lock (queue) queue.Add(m); }
 

@@ -230,6 +230,7 @@ public class Shop : MonoBehaviour {
     }
 
     private void FixedUpdate() {
+        if (this.smartFox == null) return;
         this.kaTime += Time.deltaTime;
 
         if (this.kaTime >= 15f)
@@ -256,6 +257,7 @@ public class Shop : MonoBehaviour {
         else
         {
             Application.LoadLevel(Shop.STR_Startup);
+            return;
         }
 
         this.smartFox.AddEventListener(SFSEvent.CONNECTION_LOST, new EventListenerDelegate(this.OnConnectionLost));
@@ -304,6 +306,7 @@ public class Shop : MonoBehaviour {
     }
 
     private void Start() {	
+        if (this.smartFox == null) return;
         EtceteraAndroid.hideProgressDialog();
 
         itemsOk.Clear();
@@ -377,8 +380,8 @@ public class Shop : MonoBehaviour {
     }
 
     public IEnumerator SetUserItems() {
-        if (this.nonOk) {
-            yield break;
+        while (this.nonOk) {
+            yield return null;
         }
 
         this.nonOk = true;
@@ -992,6 +995,7 @@ public class Shop : MonoBehaviour {
 
     private void UnregisterSFSSceneCallbacks() {
         this.smartFox.RemoveAllEventListeners();
+        this.smartFox.RemoveLogListener(LogLevel.DEBUG, new EventListenerDelegate(this.OnDebugMessage));
     }
 
     // this holds all infos in a panel.

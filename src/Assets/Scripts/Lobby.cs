@@ -127,6 +127,7 @@ public class Lobby : MonoBehaviour {
 	}
 	
 	void FixedUpdate(){
+		if(smartFox == null) return;
 		timer += Time.deltaTime;
         //Keeping the connection...
 		if (timer >= 30f && smartFox.IsConnected)
@@ -158,6 +159,7 @@ public class Lobby : MonoBehaviour {
 		else
 		{
 			Application.LoadLevel("startup");
+			return;
 		}
 		#endregion
 		#region Events Subscription
@@ -201,6 +203,7 @@ public class Lobby : MonoBehaviour {
 	}
 	
 	void Start () {
+		if(smartFox == null) return;
 		
 		// Play music of lobby:
 		StaticData.IsMyTurn = false;
@@ -1137,5 +1140,6 @@ public class Lobby : MonoBehaviour {
 
     private void UnregisterSFSSceneCallbacks () {
         smartFox.RemoveAllEventListeners();		
+		smartFox.RemoveLogListener(Sfs2X.Logging.LogLevel.DEBUG, OnDebugMessage);
 	}
 }

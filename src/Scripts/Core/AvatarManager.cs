@@ -116,7 +116,7 @@ public class AvatarManager : MonoBehaviour
 				a.SendMessage("SpawnStop");
 			}
 			
-			if(room.GetVariable("group").GetStringValue() == "TD" && u.GetVariable("sp").GetIntValue() > 2)
+			if(room.GetVariable("group").GetStringValue() == "TD" && spawnIndex > 2)
 			{
 				try
 				{

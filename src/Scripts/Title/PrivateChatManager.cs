@@ -27,6 +27,7 @@ public class PrivateChatManager : MonoBehaviour
 	void Awake()
 	{
 		smartFox = SmartFoxConnection.Connection;
+		if (smartFox == null) return;
 		smartFox.AddEventListener(SFSEvent.PRIVATE_MESSAGE, OnPrivateMessage);
 		
 		if(ForceBusy)

@@ -162,9 +162,9 @@ public class Projectile : MonoBehaviour
 						}					
 				}
 			}
-			catch
+			catch(System.Exception e)
 			{
-				
+				Debug.LogError(e);
 			}
 		}
 		

@@ -171,6 +171,7 @@ public class RoomManager : MonoBehaviour
 	
 	void FixedUpdate()
 	{
+		if (smartFox == null) return;
 		smartFox.ProcessEvents();
 	}
 	
@@ -320,6 +321,7 @@ public class RoomManager : MonoBehaviour
 		}else{
 			Resources.UnloadUnusedAssets();
 			TransitionManager.Instance.LoadScene("login", true);
+			return;
 		}
 		
 		// register callbacks for needed events
@@ -544,6 +546,7 @@ public class RoomManager : MonoBehaviour
 	
 	void Start()
 	{
+		if (smartFox == null) return;
 		EtceteraAndroid.hideProgressDialog();
 		StaticData.itemSelectedIdx[0] = 0;
 		StaticData.itemSelectedIdx[1] = 0;
@@ -965,6 +968,7 @@ public class RoomManager : MonoBehaviour
 		// while or after the scene changes
 		
 		smartFox.RemoveAllEventListeners();
+		smartFox.RemoveLogListener(LogLevel.DEBUG, OnDebugMessage);
 	}
 	
 	/// <summary>

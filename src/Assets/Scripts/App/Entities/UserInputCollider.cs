@@ -201,6 +201,9 @@ public class UserInputCollider : MonoBehaviour
 
     private void FingerGestures_OnTwoFingerDragMove( Vector2 fingerPos, Vector2 delta )
 	{
+		if ( !movingCamera ) {
+			return;
+		}
 		Vector3 currentCamPosition = orthoCam.gameObject.transform.position;
 		orthoCam.HardTarget = null;
 		orthoCam.gameObject.transform.position = new Vector3(currentCamPosition.x - delta.x, currentCamPosition.y - delta.y, currentCamPosition.z);
@@ -360,7 +363,7 @@ public class UserInputCollider : MonoBehaviour
 		float lookVal = 0f;
 		float tempAngle = 0f;
 		bool flipped = false;
-		canSwipeCamera = false;
+		if(vThrottleLS != 0f) canSwipeCamera = false;
 		if(facingRight == false)
 		{
 			flipped = true;

@@ -776,6 +776,7 @@ public class GameManager : MonoBehaviour
 				{
 						for(int i = 0; i < shotsFiredThisTurn.Count; i++)
 						{
+								if(shotsFiredThisTurn[i] == null) continue;
 								Projectile shot = shotsFiredThisTurn[i].GetComponent<Projectile>();
 								shot.Detonate();
 						}
